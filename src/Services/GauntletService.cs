@@ -37,7 +37,8 @@ public static class GauntletService
 
     public static void StartEvent(global::VAMP.Structs.Event e)
     {
-        if (e.id != guid) return;
+        // A start while an event runs is ignored before it can change the running event's type.
+        if (e.id != guid || gauntletActive) return;
 
         // Names must match those registered in Plugin.Loaded. Any other name runs as Mixed.
         if (e.name == "VBlood Gauntlet")
