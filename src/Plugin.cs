@@ -85,6 +85,8 @@ public class Plugin : BasePlugin
         CommandRegistry.UnregisterAssembly();
         // Load returns before _harmony is set when the mod is toggled off, hence the null check.
         _harmony?.UnpatchSelf();
+        VAMP.Events.OnCoreLoaded -= Loaded;
+        VAMP.Services.EventScheduler.OnEventStarted -= GauntletService.StartEvent;
 
         return true;
     }
