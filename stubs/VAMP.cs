@@ -20,12 +20,8 @@ namespace VAMP
     {
         public static event Action OnCoreLoaded;
 
-        /// <summary>Raised by the host once the server is up; the core loads once per server.</summary>
-        public static void CoreLoaded()
-        {
-            OnCoreLoaded?.Invoke();
-            OnCoreLoaded = null;
-        }
+        /// <summary>Raised by the host once the server is up.</summary>
+        public static void CoreLoaded() => OnCoreLoaded?.Invoke();
     }
 
     public static class Core
@@ -105,11 +101,7 @@ namespace VAMP.Services
 
         public static void Register(Event e) => events.Add(e);
 
-        internal static void Clear()
-        {
-            events.Clear();
-            OnEventStarted = null;
-        }
+        internal static void Clear() => events.Clear();
 
         internal static void Check(DateTime now)
         {
