@@ -1,4 +1,5 @@
 using ProjectM;
+using ProjectM.Network;
 using Stunlock.Core;
 using System;
 using Unity.Collections;
@@ -37,7 +38,7 @@ static class DeathEventListenerSystemPatch
                     if (data.Died.Has<PlayerCharacter>() && data.Killer.Has<PlayerCharacter>())
                     {
                         var diedEntity = data.Died.Read<PlayerCharacter>().UserEntity;
-                        StealScore(killerEntity.Read<global::ProjectM.Network.User>().PlatformId, diedEntity.Read<global::ProjectM.Network.User>().PlatformId);
+                        StealScore(killerEntity.Read<User>().PlatformId, diedEntity.Read<User>().PlatformId);
                     }
                     else if (data.Died.TryGetComponent(out UnitLevel uLevel))
                     {
@@ -48,14 +49,14 @@ static class DeathEventListenerSystemPatch
                         {
                             if (Type != GauntletType.Mob)
                             {
-                                AddScore(killerEntity.Read<global::ProjectM.Network.User>().PlatformId, (int)uLevel.Level);
+                                AddScore(killerEntity.Read<User>().PlatformId, (int)uLevel.Level);
                             }
                         }
                         else if (data.Died.Has<AggroConsumer>()) // is mob
                         {
                             if (Type != GauntletType.VBlood)
                             {
-                                AddScore(killerEntity.Read<global::ProjectM.Network.User>().PlatformId, (int)uLevel.Level);
+                                AddScore(killerEntity.Read<User>().PlatformId, (int)uLevel.Level);
                             }
                         }
                     }

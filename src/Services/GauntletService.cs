@@ -35,7 +35,7 @@ public static class GauntletService
 
     private static bool gauntletActive;
 
-    public static void StartEvent(global::VAMP.Structs.Event e)
+    public static void StartEvent(VAMP.Structs.Event e)
     {
         // A start while an event runs is ignored before it can change the running event's type.
         if (e.id != guid || gauntletActive) return;
