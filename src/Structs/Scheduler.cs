@@ -70,9 +70,9 @@ public class Scheduler
         }
     }
 
-    private List<ScheduleEntry> CreateTemplateEntries(int i = 0)
+    private List<ScheduleEntry> CreateTemplateEntries(int templateId = 0)
     {
-        switch (i)
+        switch (templateId)
         {
             // The mixed template is empty, so mixed events start disabled until entries are added.
             case 0:
