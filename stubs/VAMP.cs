@@ -150,8 +150,9 @@ namespace VAMP.Utilities
 
         public static bool TryGetComponent<T>(this Entity entity, out T component)
         {
-            component = entity.Has<T>() ? entity.Read<T>() : default;
-            return entity.Has<T>();
+            var has = entity.Has<T>();
+            component = has ? entity.Read<T>() : default;
+            return has;
         }
     }
 }
